@@ -32,8 +32,8 @@ namespace CG_DBAP
         Cplex[] SubPrs;  //Sub Problem Solver
         INumVar[, ,] delta; // Decision variable of sub problem deltaijk;
         INumVar[,] ST; //Decision variable of sub problem STjk
-        INumVar[] cıkıs;//Decision variable of sub problem c
-        INumVar[] z;//Decision variable of sub problem tardiness
+        INumVar[,] cıkıs;//Decision variable of sub problem c
+        INumVar[,] z;//Decision variable of sub problem tardiness
         IObjective[] ReducedCost;  //Reduced cost for each sub problem
         List<ILinearNumExpr> reducedCosts;
         /////////////////////////////////////////////////////////////////////////////////////////
@@ -117,8 +117,8 @@ namespace CG_DBAP
             delta = new INumVar[I, W, E];
             Mdelta = new double[I, W, E];
             ST = new INumVar[W, E];
-            cıkıs = new INumVar[I];
-            z = new INumVar[I];
+            cıkıs = new INumVar[I, E];
+            z = new INumVar[I, E];
             masterSolver = new Cplex();
             Height = masterSolver.AddMinimize();
             LVdelta = new List<double[, ,]>();
@@ -213,8 +213,8 @@ namespace CG_DBAP
                         {
                             cstar[j] = 0;
                             zstar[j] = 0;
-                            cstar[j] = SubPrs[i].GetValue(cıkıs[j]);
-                            zstar[j] = SubPrs[i].GetValue(z[j]);
+                            cstar[j] = SubPrs[i].GetValue(cıkıs[j, i]);
+                            zstar[j] = SubPrs[i].GetValue(z[j, i]);
                         }
                     }
                 }
@@ -364,9 +364,8 @@ namespace CG_DBAP
         //Bu fonksiyon decision variable leri constructure eder.
         private void SubProblemVaribles(int eNo)
         {
-            // Each sub-problem owns its own copies of the variables; delta, ST and the per-vessel
-            // arrays are overwritten on each call, so after initiate the shared cıkıs and z arrays
-            // hold the variables of the last event built.
+            // Each sub-problem owns its own copies of the variables, kept under its event index
+            // eNo in delta, ST, cıkıs and z.
             for (int i = 0; (i < I); i++)
             {
                 for (int j = 0; (j < W); j++)
@@ -387,11 +386,11 @@ namespace CG_DBAP
             }
             for (int i = 0; (i < I); i++)
             {
-                cıkıs[i] = SubPrs[eNo].NumVar(0, double.MaxValue, NumVarType.Float, "c(" + i + ")");
+                cıkıs[i, eNo] = SubPrs[eNo].NumVar(0, double.MaxValue, NumVarType.Float, "c(" + i + ")");
             }
             for (int i = 0; (i < I); i++)
             {
-                z[i] = SubPrs[eNo].NumVar(0, double.MaxValue, NumVarType.Float, "z(" + i + ")");
+                z[i, eNo] = SubPrs[eNo].NumVar(0, double.MaxValue, NumVarType.Float, "z(" + i + ")");
             }
         }
         //Bu fonksiyon sub problemlerin const larını olusturur
@@ -503,7 +502,7 @@ namespace CG_DBAP
                         c.AddTerm(BigM, delta[i, j, eNo]);
                     }// We add them to the constrainst
                     c.AddTerm(1, ST[e, eNo]);
-                    c.AddTerm(-1, cıkıs[i]);
+                    c.AddTerm(-1, cıkıs[i, eNo]);
                     SubPrs[eNo].AddRange(double.MinValue, c, BigM - h[i]);
                 }
             }
@@ -512,8 +511,8 @@ namespace CG_DBAP
             for (int i = 0; (i < I); i++)
             {
                 ILinearNumExpr c = SubPrs[eNo].LinearNumExpr();
-                c.AddTerm(-1, z[i]);
-                c.AddTerm(1, cıkıs[i]);
+                c.AddTerm(-1, z[i, eNo]);
+                c.AddTerm(1, cıkıs[i, eNo]);
                 SubPrs[eNo].AddRange(double.MinValue, c, d[i]);
             }
             // Completion is forced to 0 when the vessel is not berthed in this event, so absent
@@ -521,7 +520,7 @@ namespace CG_DBAP
             for (int i = 0; (i < I); i++)
             {
                 ILinearNumExpr c = SubPrs[eNo].LinearNumExpr();
-                c.AddTerm(1, cıkıs[i]);
+                c.AddTerm(1, cıkıs[i, eNo]);
                 for (int k = 0; (k < W); k++)
                 {
 
@@ -534,7 +533,7 @@ namespace CG_DBAP
             for (int i = 0; (i < I); i++)
             {
                 ILinearNumExpr c = SubPrs[eNo].LinearNumExpr();
-                c.AddTerm(-1, cıkıs[i]);
+                c.AddTerm(-1, cıkıs[i, eNo]);
                 for (int k = 0; (k < W); k++)
                 {
 
@@ -572,8 +571,8 @@ namespace CG_DBAP
                 {
                     // Column cost enters with a minus sign: completion, tardiness weighted by f,
                     // and distance from the desired position also weighted by f.
-                    c.AddTerm(-1, cıkıs[j]);
-                    c.AddTerm(-f[j], z[j]);
+                    c.AddTerm(-1, cıkıs[j, i]);
+                    c.AddTerm(-f[j], z[j, i]);
                     for (int p = 0; (p < W); p++)
                     {
                         c.AddTerm(-f[j] * System.Math.Abs(p - des[j]), delta[j, p, i]);
