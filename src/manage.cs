@@ -73,7 +73,10 @@ namespace CG_DBAP
                 if (sk + sx + se == -3)//if integer
                 {
                     if (objtree[0] < bestobj)
+                    {
                         bestobj = objtree[0];
+                        equatebestdelta(delta);
+                    }
                 }
                 else if (sk + sx + se != -3 & objtree[0] < bestobj)
                 {
@@ -208,7 +211,9 @@ namespace CG_DBAP
                 // Cost is read from delta_h, which RunHeuristic fills, not from the deltah copy
                 // passed in.
                 int OBJ = CalculateObjective(delta_h);
-                if (OBJ < bestobj)
+                // On the root node a tie is kept too: the starting incumbent, the same
+                // heuristic's cost, has no schedule of its own.
+                if (OBJ < bestobj | iter == 1 & OBJ == bestobj)
                 {
                     bestobj = OBJ;
                     double[, ,] temporary = new double[I, W, E];
