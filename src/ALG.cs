@@ -1313,7 +1313,7 @@ namespace CG_DBAP
         /// <summary>
         /// Objective of the heuristic plan: completion plus f times tardiness plus f times distance
         /// from the desired position. It also fills zinitial and sets bestObj as the first upper
-        /// bound.
+        /// bound when the plan uses no event past the last one.
         /// </summary>
         private double CalculateObjective(double[, ,] delta_h)
         {
@@ -1343,7 +1343,7 @@ namespace CG_DBAP
                 }
             }
             Console.WriteLine("OBJ=" + OBJECTIVE);
-            bestObj = OBJECTIVE;//updates best obj.
+            if (Emax < E) bestObj = OBJECTIVE;//updates best obj. when the plan stays within the E events
             return OBJECTIVE;
         }
 
@@ -1547,6 +1547,8 @@ namespace CG_DBAP
         }
         public double getInitialUB()
         {
+            if (Emax >= E)//the plan uses events past the last one: no bound
+                return double.MaxValue;
             return OBJECTIVE;
         }
         #endregion

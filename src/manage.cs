@@ -212,8 +212,9 @@ namespace CG_DBAP
                 // passed in.
                 int OBJ = CalculateObjective(delta_h);
                 // On the root node a tie is kept too: the starting incumbent, the same
-                // heuristic's cost, has no schedule of its own.
-                if (OBJ < bestobj | iter == 1 & OBJ == bestobj)
+                // heuristic's cost, has no schedule of its own. A schedule that uses events past
+                // the last one (Emax >= E) is not a schedule of this search and is not kept.
+                if (Emax < E & (OBJ < bestobj | iter == 1 & OBJ == bestobj))
                 {
                     bestobj = OBJ;
                     double[, ,] temporary = new double[I, W, E];

@@ -155,6 +155,22 @@ namespace CG_DBAP.Tests
             }
         }
 
+        [Fact]
+        public void SearchBoundsNothingWithAHeuristicScheduleThatUsesEventsPastTheLast()
+        {
+            // Both heuristics put vessel 3 in a third event, at a cost of 16; no two-event
+            // schedule costs less than 116.
+            using (new WorkFolder("6\n4\n2 2 0 6 2\n2 2 0 6 2\n2 2 2 6 4\n1 2 4 9 3\n"))
+            {
+                manage search = Solve(WorkFolder.Read());
+
+                Assert.Equal(116, search.getw(), 6);
+                double[,,] best = search.getdelta();
+                foreach (int v in Enumerable.Range(0, 4))
+                    Assert.Single(Placements(best, v));
+            }
+        }
+
         static manage Solve(SetInstance s)
         {
             return new manage(s.noRectangles, s.noSection, s.unitE, s.Height, s.Width, s.F, s.D, s.A, s.Des, s.BigM1);
