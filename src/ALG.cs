@@ -206,7 +206,7 @@ namespace CG_DBAP
                             for (int j = 0; (j < I); j++)
                             {
                                 deltaStar[j, r, i] = 0;
-                                deltaStar[j, r, i] = SubPrs[i].GetValue(delta[j, r, i]);
+                                deltaStar[j, r, i] = Math.Round(SubPrs[i].GetValue(delta[j, r, i]));
                             }
                         }
                         for (int j = 0; (j < I); j++)
@@ -254,7 +254,7 @@ namespace CG_DBAP
                 }
                 iter++;
                 masterSolver.Solve();
-                GetChildState();
+                childStat = GetChildState() & masterFlag;
 
                 // The bound is only valid when every sub-problem was solved to a value, so it is
                 // skipped after any infeasible one.
@@ -790,9 +790,9 @@ namespace CG_DBAP
                 newddd[i] = new double[I, W, E];
             }
             //Create columns and add
-            bool[] containVessel = new bool[I];
             for (int e = 0; e < Ecount; e++)
             {
+                bool[] containVessel = new bool[I];
                 double[, ,] deltaV = new double[I, W, E];
                 double[] cV = new double[I];
                 double[] zV = new double[I];
@@ -842,7 +842,9 @@ namespace CG_DBAP
         {
 
             //Define Global Variables
-            E_h = 18;
+            // E + I events are enough: each unfixed vessel opens at most one event past the last
+            // one used.
+            E_h = E + I;
             delta_h = new double[I, W, E_h];
             sigma_h = new double[W, E_h];
             Sigma_h = new double[I, W, E_h];
@@ -903,7 +905,7 @@ namespace CG_DBAP
             Emax = 0;//Number of events
             int Eind = -1;
             int EnoStar = -1;//startegic event
-            // Each unfixed vessel starts its search at the highest event index reached so far, so
+            // Each unfixed vessel starts its search at the highest event index used so far, so
             // events only move forward.
             double cmax = 0;
             for (int i = 0; i < v.Count; i++)
@@ -1192,7 +1194,9 @@ namespace CG_DBAP
                             else
                             {
                                 tardBM = 0;
-                                T_locations.Add(0);
+                                for (int l = 0; l <= ee; l++)
+                                    if (T_h[j, l] != 0)
+                                        T_locations.Add(T_h[j, l]);
                             }
                         }
                         int TCount = T_locations.Count;
@@ -1235,6 +1239,7 @@ namespace CG_DBAP
                     sum_sigma_st = 0;
                     T_locations.Clear();
                     MinT = 0;
+                    tardBM = 0;
                     // Same test mirrored to the left of the desired position; the start must not
                     // be negative.
                     if (!assigned && des[k] - dev >= 0)
@@ -1255,7 +1260,7 @@ namespace CG_DBAP
                                         }
                                     }
                                 }
-                                for (int l = T_loc; l < ee; l++)
+                                for (int l = T_loc; l <= ee; l++)
                                 {
                                     if (T_h[j, l] != 0)
                                         T_locations.Add(T_h[j, l]);
@@ -1264,7 +1269,9 @@ namespace CG_DBAP
                             else
                             {
                                 tardBM = 0;
-                                T_locations.Add(0);
+                                for (int l = 0; l <= ee; l++)
+                                    if (T_h[j, l] != 0)
+                                        T_locations.Add(T_h[j, l]);
                             }
                         }
                         int TCount = T_locations.Count;
@@ -1298,7 +1305,7 @@ namespace CG_DBAP
 
                         }
                     }
-                    if (T_loc > Emax)
+                    if (assigned && T_loc > Emax)
                         Emax = T_loc;
                     // Setting both counters to their limits ends both loops after the first
                     // placement.
@@ -1401,7 +1408,8 @@ namespace CG_DBAP
                 GetDualValue();
                 UpdateSS();
                 optalg();
-                childStat = GetChildState();
+                // A sub-problem that optalg found infeasible keeps the node marked as not feasible.
+                childStat = childStat & GetChildState();
             }
 
         }

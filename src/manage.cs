@@ -410,12 +410,13 @@ namespace CG_DBAP
         /// This greedy repair fixes every item that already has a 1 in the node, then places each
         /// remaining item at its preferred position des in the earliest set where that span is
         /// free. If a later start would make the item late, it first searches nearby positions. E_h
-        /// = 25 sets give room beyond E, and the extra sets start out free (-1).
+        /// = E + I sets give room beyond E, one for each item, and the extra sets start out free
+        /// (-1).
         /// </summary>
         private void RunHeuristic(int[, ,] deltah)
         {
             //Set up objects to fit data
-            E_h = 25;
+            E_h = E + I;
             delta_h = new int[I, W, E_h];
             sigma_h = new int[W, E_h];
             Sigma_h = new int[I, W, E_h];
@@ -694,7 +695,8 @@ namespace CG_DBAP
                             else
                             {
                                 RX = 0;
-                                Bg.Add(0);
+                                for (int g1 = 0; g1 < ee + 1; g1++)
+                                    if (T_h[AI, g1] != 0) Bg.Add(T_h[AI, g1]);
                             }
                         }
                         int RG = 0; int R = Bg.Count();
@@ -726,6 +728,7 @@ namespace CG_DBAP
                     if (assigned == false & des[k] - i >= 0)
                     {
                         GX = 0.0;
+                        RX = 0;
                         int AA;
                         for (AA = (des[k] - i) - 0; AA < des[k] - i + w[k]; AA++)
                         {
@@ -738,7 +741,7 @@ namespace CG_DBAP
                                         if (RX < T_h[AA, g - n] + Sigma_h[ki, AA, g - n] * h[ki])
                                             RX = T_h[AA, g - n] + Sigma_h[ki, AA, g - n] * h[ki];
                                     }
-                                for (int g1 = g; g1 < ee; g1++)
+                                for (int g1 = g; g1 < ee + 1; g1++)
                                 {
                                     if (T_h[AA, g1] != 0)
                                         Bg.Add(T_h[AA, g1]);
@@ -747,7 +750,8 @@ namespace CG_DBAP
                             else
                             {
                                 RX = 0;
-                                Bg.Add(0);
+                                for (int g1 = 0; g1 < ee + 1; g1++)
+                                    if (T_h[AA, g1] != 0) Bg.Add(T_h[AA, g1]);
                             }
                         }
                         int RG = 0; int R = Bg.Count();
@@ -772,7 +776,7 @@ namespace CG_DBAP
                             }
                         }
                     }
-                    if (g > Emax) Emax = g;
+                    if (assigned == true & g > Emax) Emax = g;
                     if (assigned == true)
                     {
                         g = ee;

@@ -95,6 +95,23 @@ namespace CG_DBAP.Tests
             }
         }
 
+        [Fact]
+        public void InitiateRunsWithMoreThanEighteenEvents()
+        {
+            using (new WorkFolder("2\n2\n1 1 0 5 0\n1 1 0 5 0\n"))
+            {
+                SetInstance s = WorkFolder.Read();
+                s.unitE = 19;
+                ALG alg = WorkFolder.NewAlg(s);
+                alg.initiate();
+
+                // The heuristic puts vessel 0 at position 0 in event 0 and vessel 1 after it in
+                // event 1; the root relaxation shares that position between them at 2.
+                Assert.Equal(3, alg.getInitialUB());
+                Assert.Equal(2, alg.getMPobj(), 6);
+            }
+        }
+
         static int[,,] Unfixed(int vessels, int sections, int events)
         {
             int[,,] fixings = new int[vessels, sections, events];
