@@ -130,7 +130,6 @@ namespace CG_DBAP
             Eta_l = new IRange[W];
             Pi_le = new IRange[W, E];
             Omega_le = new IRange[W, E];
-            List<INumVar> e = new List<INumVar>();
 
             beta_k = new double[I];
             alpha_e = new double[E];
@@ -201,18 +200,14 @@ namespace CG_DBAP
                         enoStar = i;
                         for (int r = 0; (r < W); r++)
                         {
-                            Sstar[r, i] = 0;
                             Sstar[r, i] = SubPrs[i].GetValue(ST[r, i]);
                             for (int j = 0; (j < I); j++)
                             {
-                                deltaStar[j, r, i] = 0;
                                 deltaStar[j, r, i] = Math.Round(SubPrs[i].GetValue(delta[j, r, i]));
                             }
                         }
                         for (int j = 0; (j < I); j++)
                         {
-                            cstar[j] = 0;
-                            zstar[j] = 0;
                             cstar[j] = SubPrs[i].GetValue(cıkıs[j, i]);
                             zstar[j] = SubPrs[i].GetValue(z[j, i]);
                         }
@@ -240,8 +235,7 @@ namespace CG_DBAP
                                 containVessel[i] = true;
                         }
                     }
-                    Column[] C = new Column[1];
-                    C = GenerateNewColumn(enoStar, deltaV, cV, zV, Sv);
+                    Column[] C = GenerateNewColumn(enoStar, deltaV, cV, zV, Sv);
                      Column col = C[0];
                     // Generated columns are bounded to [0, 1] because each stands for one full
                     // berthing pattern of one event.
@@ -765,8 +759,6 @@ namespace CG_DBAP
         //Then we generate its column equivalent
         private void GenerateInitialSolution()
         {
-            int Ecount = E;
-            double[,,] newDeltaCol = new double[I, W, Emax];
             double[,,] deltah = new double[I, W, E];
             for (int i = 0; i < I; i++)
             {
@@ -780,17 +772,12 @@ namespace CG_DBAP
                     }
                 }
             }
-            double[][,,] newddd = new double[E][,,];
 
             //Run the heuristic
-            newDeltaCol = RunHeuristic(deltah);
+            double[,,] newDeltaCol = RunHeuristic(deltah);
             OBJECTIVE = CalculateObjective(newDeltaCol);
-            for (int i = 0; i < Ecount; i++)
-            {
-                newddd[i] = new double[I, W, E];
-            }
             //Create columns and add
-            for (int e = 0; e < Ecount; e++)
+            for (int e = 0; e < E; e++)
             {
                 bool[] containVessel = new bool[I];
                 double[, ,] deltaV = new double[I, W, E];
@@ -813,24 +800,13 @@ namespace CG_DBAP
                         }
                     }
                 }
-                Column[] C = new Column[1];
-                C = GenerateNewColumn(e, deltaV, cV, zV, Sv);
+                Column[] C = GenerateNewColumn(e, deltaV, cV, zV, Sv);
                 Column col = C[0];
                 lambda.Add(masterSolver.NumVar(col, 0, 1)); // Finally all generated columns has added to the Master Problem
                 LVdelta.Add(deltaV);
                 LVevent.Add(e);
                 this.containVessel.Add(containVessel);
                 intVarNo++;
-            }
-            for (int i = 0; (i < I); i++)
-            {
-                for (int j = 0; j < W; j++)
-                {
-                    for (int e = 0; e < Ecount; e++)
-                    {
-                        newddd[e][i, j, e] = 0;
-                    }
-                }
             }
         }
         /// <summary>
@@ -907,13 +883,10 @@ namespace CG_DBAP
             int EnoStar = -1;//startegic event
             // Each unfixed vessel starts its search at the highest event index used so far, so
             // events only move forward.
-            double cmax = 0;
             for (int i = 0; i < v.Count; i++)
             {
                 assigned = false;
                 EnoStar = Emax;
-                cmax = 0;
-                List<int> jj = new List<int>();
                 while (!assigned)
                 {
                     if (Eind < EnoStar)

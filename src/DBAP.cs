@@ -121,13 +121,6 @@ namespace CG_DBAP
 
             unit = SetIn.unitE;
 
-            wids = new int[noBlock];
-            hghs = new int[noBlock];
-            F = new int[noBlock];
-            d = new int[noBlock];
-            A = new int[noBlock];
-            Des = new int[noBlock];
-
             wids = SetIn.Width;
             hghs = SetIn.Height;
             F = SetIn.F;
@@ -135,7 +128,6 @@ namespace CG_DBAP
             A = SetIn.A;
             Des = SetIn.Des;
             bigMc = SetIn.BigM1;
-            unit = SetIn.unitE;
             // The timing wraps only the manage constructor, so the solve must happen inside it for
             // the printed span to mean solving time.
             DateTime startTime = DateTime.Now;

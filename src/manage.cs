@@ -105,8 +105,7 @@ namespace CG_DBAP
                             if (alg.getMPobj() < objtree[i])
                             {
                                 double[, ,] deltahcheckfeasibility = new double[I, W, E];
-                                double[, ,] templist = new double[I, W, E];
-                                templist = alg.getMdelta();
+                                double[, ,] templist = alg.getMdelta();
                                 for (int e = 0; e < E; e++)
                                     for (int n = 0; n < I; n++)
                                         for (int o = 0; o < W; o++)
@@ -125,8 +124,7 @@ namespace CG_DBAP
                                 else
                                 {
                                     realdelta.Insert(i, deltahcheckfeasibility);
-                                    int[, ,] templist1 = new int[I, W, E];
-                                    templist1 = alg.getbdelta();
+                                    int[, ,] templist1 = alg.getbdelta();
                                     int[, ,] templist2 = new int[I, W, E];
                                     for (int e = 0; e < E; e++)
                                         for (int n = 0; n < I; n++)
@@ -150,7 +148,6 @@ namespace CG_DBAP
                     alg.updatedelta(treedelta[0], LBtree[0], LBsubtree[0], bestobj, sk, sx, se, 1);
                     alg.childinitiate();
                     int count = objtree.Count();
-                    double check = alg.getMPobj();
                     if (Math.Ceiling(alg.getMPobj()) < bestobj & alg.childStat)//when ==, 0 added
                     {
                         objtree.Insert(count, 1000000);
@@ -160,8 +157,7 @@ namespace CG_DBAP
                             if (alg.getMPobj() < objtree[i])
                             {
                                 double[, ,] deltahcheckfeasibility = new double[I, W, E];
-                                double[, ,] templist = new double[I, W, E];
-                                templist = alg.getMdelta();
+                                double[, ,] templist = alg.getMdelta();
                                 for (int e = 0; e < E; e++)
                                     for (int n = 0; n < I; n++)
                                         for (int o = 0; o < W; o++)
@@ -175,8 +171,7 @@ namespace CG_DBAP
                                 else
                                 {
                                     realdelta.Insert(i, deltahcheckfeasibility);
-                                    int[, ,] templist1 = new int[I, W, E];
-                                    templist1 = alg.getbdelta();
+                                    int[, ,] templist1 = alg.getbdelta();
                                     int[, ,] templist2 = new int[I, W, E];
                                     for (int e = 0; e < E; e++)
                                         for (int n = 0; n < I; n++)
@@ -730,7 +725,7 @@ namespace CG_DBAP
                         GX = 0.0;
                         RX = 0;
                         int AA;
-                        for (AA = (des[k] - i) - 0; AA < des[k] - i + w[k]; AA++)
+                        for (AA = des[k] - i; AA < des[k] - i + w[k]; AA++)
                         {
                             GX += sigma_h[AA, g];
                             if (g > 0)
