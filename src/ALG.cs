@@ -659,7 +659,7 @@ namespace CG_DBAP
             double[,] sigma3 = new double[W, E];
             double[,] sigma4 = new double[W, E - 1];
             double constant_sum = 0;
-            double tardiness = 0;
+            double distanceCost = 0;
             double[,] sigma5 = new double[W, E - 1];
             for (int i = 0; i < I; i++)
             {
@@ -672,10 +672,10 @@ namespace CG_DBAP
             {
                 for (int j = 0; j < W; j++)
                 {
-                    tardiness += f[i] * System.Math.Abs(j - des[i]) * deltaVV[i, j, which];
+                    distanceCost += f[i] * System.Math.Abs(j - des[i]) * deltaVV[i, j, which];
                 }
             }
-            Column obj = masterSolver.Column(Height, tardiness + constant_sum);
+            Column obj = masterSolver.Column(Height, distanceCost + constant_sum);
             for (int i = 0; i < I; i++)
             {
                 // Only starts that fit within the quay count as covering the vessel in row 8.
@@ -848,7 +848,7 @@ namespace CG_DBAP
                     }
                 }
             }
-            int maxlen = 0;
+            int lastFixedEvent = 0;
             List<int> vfix = new List<int>();
             List<int> v = new List<int>();
             //Pick all of the fix oriented vessels
@@ -860,12 +860,12 @@ namespace CG_DBAP
                     for (int k = 0; k < E_h; k++)
                     {
                         // A vessel with any entry fixed to 1 is treated as fixed; setting j and k
-                        // to their limits leaves both loops after the first hit, and maxlen keeps
-                        // the latest fixed event.
+                        // to their limits leaves both loops after the first hit, and
+                        // lastFixedEvent keeps the latest fixed event.
                         if (delta_h[i, j, k] == 1)
                         {
-                            if (maxlen < k)
-                                maxlen = k;
+                            if (lastFixedEvent < k)
+                                lastFixedEvent = k;
                             vfix.Add(i);
                             j = W;
                             k = E_h;
@@ -901,7 +901,7 @@ namespace CG_DBAP
                             // 8.
                             if (delta_h[vfix[g], k, Eind] == 1)
                             {
-                                double tardStar = 0;
+                                double fixedReadyTime = 0;
                                 if (Eind != 0)
                                 {
                                     for (int l = k; l < (k + w[vfix[g]]); l++)
@@ -910,9 +910,9 @@ namespace CG_DBAP
                                         {
                                             for (int j = 0; j < I; j++)
                                             {
-                                                if (T_h[l, Eind - t] + Sigma_h[j, l, Eind - t] * h[j] > tardStar)
+                                                if (T_h[l, Eind - t] + Sigma_h[j, l, Eind - t] * h[j] > fixedReadyTime)
                                                 {
-                                                    tardStar = T_h[l, Eind - t] + Sigma_h[j, l, Eind - t] * h[j];
+                                                    fixedReadyTime = T_h[l, Eind - t] + Sigma_h[j, l, Eind - t] * h[j];
                                                 }
                                             }
                                         }
@@ -920,25 +920,25 @@ namespace CG_DBAP
 
                                     }
                                 }
-                                double tardCurrentV = 0;
+                                double startTime = 0;
                                 if (Eind == 0)
                                 {
                                     c[vfix[g]] = a[vfix[g]] + h[vfix[g]];
-                                    tardCurrentV = a[vfix[g]];
+                                    startTime = a[vfix[g]];
                                 }
                                 else
                                 {
-                                    if (tardStar < a[vfix[g]])
-                                        tardCurrentV = a[vfix[g]];
+                                    if (fixedReadyTime < a[vfix[g]])
+                                        startTime = a[vfix[g]];
                                     else
-                                        tardCurrentV = tardStar;
+                                        startTime = fixedReadyTime;
 
-                                    c[vfix[g]] = tardCurrentV + h[vfix[g]];
+                                    c[vfix[g]] = startTime + h[vfix[g]];
                                 }
                                 for (int p = k; p < k + w[vfix[g]]; p++)
                                 {
 
-                                    T_h[p, Eind] = tardCurrentV;
+                                    T_h[p, Eind] = startTime;
                                     sigma_h[p, Eind] = 1;
                                     Sigma_h[vfix[g], p, Eind] = 1;
                                 }
@@ -946,7 +946,7 @@ namespace CG_DBAP
                         }
                     }
                     double sum_sigma_h = 0;
-                    double tardBM = 0;
+                    double readyTime = 0;
                     // Checks whether the desired span is empty in this event and finds the latest
                     // earlier finish on that span.
                     for (int j = des[v[i]]; j < des[v[i]] + w[v[i]]; j++)
@@ -958,9 +958,9 @@ namespace CG_DBAP
                             {
                                 for (int l = 0; l < I; l++)
                                 {
-                                    if (T_h[j, EnoStar - t] + Sigma_h[l, j, EnoStar - t] * h[l] > tardBM)
+                                    if (T_h[j, EnoStar - t] + Sigma_h[l, j, EnoStar - t] * h[l] > readyTime)
                                     {
-                                        tardBM = T_h[j, EnoStar - t] + Sigma_h[l, j, EnoStar - t] * h[l];
+                                        readyTime = T_h[j, EnoStar - t] + Sigma_h[l, j, EnoStar - t] * h[l];
                                     }
                                 }
                             }
@@ -968,19 +968,19 @@ namespace CG_DBAP
                     }
                     if (sum_sigma_h == 0 && assigned == false)
                     {
-                        double tardCurrentV = 0;
+                        double startTime = 0;
                         if (EnoStar == 0)
                         {
                             c[v[i]] = a[v[i]] + h[v[i]];
-                            tardCurrentV = a[v[i]];
+                            startTime = a[v[i]];
                         }
                         else
                         {
-                            if (tardBM < a[v[i]])
-                                tardCurrentV = a[v[i]];
+                            if (readyTime < a[v[i]])
+                                startTime = a[v[i]];
                             else
-                                tardCurrentV = tardBM;
-                            c[v[i]] = tardCurrentV + h[v[i]];
+                                startTime = readyTime;
+                            c[v[i]] = startTime + h[v[i]];
                         }
 
                         // Deadline met and the desired spot not forbidden: berth there in this
@@ -994,7 +994,7 @@ namespace CG_DBAP
                             for (int j = des[v[i]]; j < des[v[i]] + w[v[i]]; j++)
                             {
 
-                                T_h[j, EnoStar] = tardCurrentV;
+                                T_h[j, EnoStar] = startTime;
                                 sigma_h[j, EnoStar] = 1;
                                 Sigma_h[v[i], j, EnoStar] = 1;
                             }
@@ -1020,7 +1020,7 @@ namespace CG_DBAP
                                 for (int j = des[v[i]]; j < des[v[i]] + w[v[i]]; j++)
                                 {
 
-                                    T_h[j, EnoStar] = tardCurrentV;
+                                    T_h[j, EnoStar] = startTime;
                                     sigma_h[j, EnoStar] = 1;
                                     Sigma_h[v[i], j, EnoStar] = 1;
                                 }
@@ -1045,7 +1045,7 @@ namespace CG_DBAP
                                 for (int j = des[v[i]]; j < des[v[i]] + w[v[i]]; j++)
                                 {
 
-                                    T_h[j, EnoStar] = tardCurrentV;
+                                    T_h[j, EnoStar] = startTime;
                                     sigma_h[j, EnoStar] = 1;
                                     Sigma_h[v[i], j, EnoStar] = 1;
                                 }
@@ -1072,9 +1072,9 @@ namespace CG_DBAP
             }
             // Fixed vessels in events beyond where the greedy pass stopped still need start and
             // completion times.
-            if (EnoStar < maxlen)
+            if (EnoStar < lastFixedEvent)
             {
-                for (int enostar = EnoStar + 1; enostar < maxlen + 1; enostar++)
+                for (int enostar = EnoStar + 1; enostar < lastFixedEvent + 1; enostar++)
                 {
                     for (int k = 0; k < vfix.Count; k++)
                     {
@@ -1082,7 +1082,7 @@ namespace CG_DBAP
                         {
                             if (delta_h[vfix[k], j, enostar] == 1)
                             {
-                                double tardStar = 0;
+                                double fixedReadyTime = 0;
                                 for (int l = j; l < (j + w[vfix[k]]); l++)
                                 {
 
@@ -1090,26 +1090,26 @@ namespace CG_DBAP
                                     {
                                         for (int i = 0; i < I; i++)
                                         {
-                                            if (T_h[l, enostar - t] + Sigma_h[i, l, enostar - t] * h[i] > tardStar)
+                                            if (T_h[l, enostar - t] + Sigma_h[i, l, enostar - t] * h[i] > fixedReadyTime)
                                             {
-                                                tardStar = T_h[l, enostar - t] + Sigma_h[i, l, enostar - t] * h[i];
+                                                fixedReadyTime = T_h[l, enostar - t] + Sigma_h[i, l, enostar - t] * h[i];
                                             }
                                         }
                                     }
 
                                 }
-                                double tardCurrentV = 0;
-                                if (tardStar < a[vfix[k]])
-                                    tardCurrentV = a[vfix[k]];
+                                double startTime = 0;
+                                if (fixedReadyTime < a[vfix[k]])
+                                    startTime = a[vfix[k]];
                                 else
-                                    tardCurrentV = tardStar;
+                                    startTime = fixedReadyTime;
 
-                                c[vfix[k]] = tardCurrentV + h[vfix[k]];
+                                c[vfix[k]] = startTime + h[vfix[k]];
 
                                 for (int p = j; p < j + w[vfix[k]]; p++)
                                 {
 
-                                    T_h[p, enostar] = tardCurrentV;
+                                    T_h[p, enostar] = startTime;
                                     sigma_h[p, enostar] = 1;
                                     Sigma_h[vfix[k], p, enostar] = 1;
                                 }
@@ -1134,7 +1134,7 @@ namespace CG_DBAP
                 for (int T_loc = 0; T_loc < ee; T_loc++)
                 {
                     List<double> T_locations = new List<double>();
-                    double tardBM = 0; double MinT = 0;
+                    double readyTime = 0; double MinT = 0;
                     // The shifted start must keep the whole vessel inside the quay.
                     if (!assigned && des[k] + dev < W - w[k] + 1)
                     {
@@ -1150,9 +1150,9 @@ namespace CG_DBAP
                                 {
                                     for (int i = 0; i < I; i++)
                                     {
-                                        if (T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i] > tardBM)
+                                        if (T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i] > readyTime)
                                         {
-                                            tardBM = T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i];
+                                            readyTime = T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i];
                                         }
                                     }
                                 }
@@ -1166,7 +1166,7 @@ namespace CG_DBAP
                             }
                             else
                             {
-                                tardBM = 0;
+                                readyTime = 0;
                                 for (int l = 0; l <= ee; l++)
                                     if (T_h[j, l] != 0)
                                         T_locations.Add(T_h[j, l]);
@@ -1179,20 +1179,20 @@ namespace CG_DBAP
                         else
                             MinT = T_locations.Min();
 
-                        if (tardBM < a[k])
-                            tardBM = a[k];
+                        if (readyTime < a[k])
+                            readyTime = a[k];
 
 
-                        if (sum_sigma_st == 0 && (MinT - tardBM) >= h[k] && delta_h[k, des[k] + dev, T_loc] != 0)
+                        if (sum_sigma_st == 0 && (MinT - readyTime) >= h[k] && delta_h[k, des[k] + dev, T_loc] != 0)
                         {
 
-                            double tardCurrentV = 0;
-                            if (tardBM < a[k])
-                                tardCurrentV = a[k];
+                            double startTime = 0;
+                            if (readyTime < a[k])
+                                startTime = a[k];
                             else
-                                tardCurrentV = tardBM;
+                                startTime = readyTime;
 
-                            c[k] = tardCurrentV + h[k];
+                            c[k] = startTime + h[k];
                             delta_h[k, des[k] + dev, T_loc] = 1;
                             assigned = true;
 
@@ -1200,7 +1200,7 @@ namespace CG_DBAP
                             for (int j = des[k] + dev; j < des[k] + dev + w[k]; j++)
                             {
 
-                                T_h[j, T_loc] = tardCurrentV;
+                                T_h[j, T_loc] = startTime;
                                 sigma_h[j, T_loc] = 1;
                                 Sigma_h[k, j, T_loc] = 1;
                             }
@@ -1212,7 +1212,7 @@ namespace CG_DBAP
                     sum_sigma_st = 0;
                     T_locations.Clear();
                     MinT = 0;
-                    tardBM = 0;
+                    readyTime = 0;
                     // Same test mirrored to the left of the desired position; the start must not
                     // be negative.
                     if (!assigned && des[k] - dev >= 0)
@@ -1227,9 +1227,9 @@ namespace CG_DBAP
                                 {
                                     for (int i = 0; i < I; i++)
                                     {
-                                        if (T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i] > tardBM)
+                                        if (T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i] > readyTime)
                                         {
-                                            tardBM = T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i];
+                                            readyTime = T_h[j, T_loc - t] + Sigma_h[i, j, T_loc - t] * h[i];
                                         }
                                     }
                                 }
@@ -1241,7 +1241,7 @@ namespace CG_DBAP
                             }
                             else
                             {
-                                tardBM = 0;
+                                readyTime = 0;
                                 for (int l = 0; l <= ee; l++)
                                     if (T_h[j, l] != 0)
                                         T_locations.Add(T_h[j, l]);
@@ -1252,18 +1252,18 @@ namespace CG_DBAP
                             MinT = 100000;
                         else
                             MinT = T_locations.Min();
-                        if (tardBM < a[k])
-                            tardBM = a[k];
-                        if (sum_sigma_st == 0 && (MinT - tardBM) >= h[k] && delta_h[k, des[k] - dev, T_loc] != 0)
+                        if (readyTime < a[k])
+                            readyTime = a[k];
+                        if (sum_sigma_st == 0 && (MinT - readyTime) >= h[k] && delta_h[k, des[k] - dev, T_loc] != 0)
                         {
 
-                            double tardCurrentV = 0;
-                            if (tardBM < a[k])
-                                tardCurrentV = a[k];
+                            double startTime = 0;
+                            if (readyTime < a[k])
+                                startTime = a[k];
                             else
-                                tardCurrentV = tardBM;
+                                startTime = readyTime;
 
-                            c[k] = tardCurrentV + h[k];
+                            c[k] = startTime + h[k];
                             delta_h[k, des[k] - dev, T_loc] = 1;
                             assigned = true;
 
@@ -1271,7 +1271,7 @@ namespace CG_DBAP
                             for (int j = des[k] - dev; j < des[k] - dev + w[k]; j++)
                             {
 
-                                T_h[j, T_loc] = tardCurrentV;
+                                T_h[j, T_loc] = startTime;
                                 sigma_h[j, T_loc] = 1;
                                 Sigma_h[k, j, T_loc] = 1;
                             }
