@@ -22,7 +22,7 @@ namespace CG_DBAP
         List<double> LBtree = new List<double>();
         List<double> LBsubtree = new List<double>();
         ALG alg;
-        TimeSpan unit;
+        TimeSpan elapsed;
 
         public manage(int I, int W, int E, int[] h, int[] w, int[] f, int[] d, int[] a, int[] des, int BigM)
         {
@@ -54,9 +54,9 @@ namespace CG_DBAP
             
             int iter = 0;
             // The search ends when the queue is empty, which means optimality was proven, or after
-            // 10800 seconds (3 hours). unit is updated only at the end of each iteration, so the
+            // 10800 seconds (3 hours). elapsed is updated only at the end of each iteration, so the
             // final iteration can run past the limit.
-            while (objtree.Count != 0 & unit.TotalSeconds < 10800)
+            while (objtree.Count != 0 & elapsed.TotalSeconds < 10800)
             {
                 
                 // The head node's relaxed solution is rounded into delta first, because selectkxe
@@ -231,11 +231,11 @@ namespace CG_DBAP
 
                 iteration++;
                 DateTime end = System.DateTime.Now;
-                unit = end.Subtract(start);
+                elapsed = end.Subtract(start);
             }
             obj.WriteLine("Final Feasible Obj=" + bestobj);
             obj.WriteLine();
-            obj.WriteLine("Total CPU=" + unit.TotalSeconds);
+            obj.WriteLine("Total CPU=" + elapsed.TotalSeconds);
             obj.WriteLine();
             // A non-empty queue means the time limit was reached, and its head gives the best
             // remaining relaxation bound.
@@ -461,12 +461,12 @@ namespace CG_DBAP
             Emax = 0;
             int prevE = -1;
             int curE = -1;
-            int tottime = 0;
+            int lateness = 0;
             for (int g = 0; g < gctemp.Count; g++)
             {
                 assigned = false;
                 curE = Emax;
-                tottime = 0;
+                lateness = 0;
                 while (assigned == false)
                 {
                     if (prevE < curE) prevE = curE;
@@ -530,19 +530,19 @@ namespace CG_DBAP
                         j++;
                     }
 
-                    int Emin = 0;
+                    int startTime = 0;
                     if (GX == 0 & assigned == false)
                     {
                         if (curE == 0)
                         {
                             c[gctemp[g]] = a[gctemp[g]] + h[gctemp[g]];
-                            Emin = a[gctemp[g]];
+                            startTime = a[gctemp[g]];
                         }
                         else
                         {
-                            if (RX < a[gctemp[g]]) Emin = a[gctemp[g]];
-                            else Emin = RX;
-                            c[gctemp[g]] = Emin + h[gctemp[g]];
+                            if (RX < a[gctemp[g]]) startTime = a[gctemp[g]];
+                            else startTime = RX;
+                            c[gctemp[g]] = startTime + h[gctemp[g]];
                         }
                         // The item is placed at des when it finishes by its due date d, as long as
                         // this cell is not forbidden (0).
@@ -553,7 +553,7 @@ namespace CG_DBAP
                             assigned = true;
                             for (int m = des[gctemp[g]]; m < des[gctemp[g]] + w[gctemp[g]]; m++)
                             {
-                                T_h[m, curE] = Emin;
+                                T_h[m, curE] = startTime;
                                 sigma_h[m, curE] = 1;
                                 Sigma_h[gctemp[g], m, curE] = 1;
                             }
@@ -561,25 +561,25 @@ namespace CG_DBAP
                         }
                         else
                         {
-                            tottime = c[gctemp[g]] - d[gctemp[g]];
+                            lateness = c[gctemp[g]] - d[gctemp[g]];
                             // Exactly one unit of lateness is accepted at des. With more lateness,
-                            // FindEmptySpace searches up to tottime positions away for an earlier
+                            // FindEmptySpace searches up to lateness positions away for an earlier
                             // slot.
-                            if (tottime == 1 & delta_h[gctemp[g], des[gctemp[g]], curE] != 0)
+                            if (lateness == 1 & delta_h[gctemp[g], des[gctemp[g]], curE] != 0)
                             {
                                 delta_h[gctemp[g], des[gctemp[g]], curE] = 1;
                                 assigned = true;
                                 for (int m = des[gctemp[g]]; m < des[gctemp[g]] + w[gctemp[g]]; m++)
                                 {
-                                    T_h[m, curE] = Emin;
+                                    T_h[m, curE] = startTime;
                                     sigma_h[m, curE] = 1;
                                     Sigma_h[gctemp[g], m, curE] = 1;
                                 }
                                 if (curE > Emax) Emax = curE;
                             }
-                            else if (tottime > 1 & delta_h[gctemp[g], des[gctemp[g]], curE] != 0)
+                            else if (lateness > 1 & delta_h[gctemp[g], des[gctemp[g]], curE] != 0)
                             {
-                                FindEmptySpace(curE, tottime, gctemp[g], delta_h);
+                                FindEmptySpace(curE, lateness, gctemp[g], delta_h);
                             }
 
 
@@ -589,7 +589,7 @@ namespace CG_DBAP
                                 assigned = true;
                                 for (int m = des[gctemp[g]]; m < des[gctemp[g]] + w[gctemp[g]]; m++)
                                 {
-                                    T_h[m, curE] = Emin;
+                                    T_h[m, curE] = startTime;
                                     sigma_h[m, curE] = 1;
                                     Sigma_h[gctemp[g], m, curE] = 1;
                                 }
@@ -702,16 +702,16 @@ namespace CG_DBAP
                         if (RX < a[k]) RX = a[k];
                         if (GX == 0.0 & RG - RX >= h[k] & delta_h[k, des[k] + i, g] != 0)
                         {
-                            int Emin = 0;
-                            if (RX < a[k]) Emin = a[k];
-                            else Emin = RX;
+                            int startTime = 0;
+                            if (RX < a[k]) startTime = a[k];
+                            else startTime = RX;
 
-                            c[k] = Emin + h[k];
+                            c[k] = startTime + h[k];
                             delta_h[k, des[k] + i, g] = 1;
                             assigned = true;
                             for (int AB = des[k] + i; AB < des[k] + i + w[k]; AB++)
                             {
-                                T_h[AB, g] = Emin;
+                                T_h[AB, g] = startTime;
                                 sigma_h[AB, g] = 1;
                                 Sigma_h[k, AB, g] = 1;
                             }
@@ -757,15 +757,15 @@ namespace CG_DBAP
                         if (RX < a[k]) RX = a[k];
                         if (GX == 0.0 & RG - RX >= h[k] & delta_h[k, des[k] - i, g] != 0)
                         {
-                            int Emin = 0;
-                            if (RX < a[k]) Emin = a[k];
-                            else Emin = RX;
-                            c[k] = Emin + h[k];
+                            int startTime = 0;
+                            if (RX < a[k]) startTime = a[k];
+                            else startTime = RX;
+                            c[k] = startTime + h[k];
                             delta_h[k, des[k] - i, g] = 1;
                             assigned = true;
                             for (int AB = des[k] - i; AB < des[k] - i + w[k]; AB++)
                             {
-                                T_h[AB, g] = Emin;
+                                T_h[AB, g] = startTime;
                                 sigma_h[AB, g] = 1;
                                 Sigma_h[k, AB, g] = 1;
                             }
